@@ -28,6 +28,7 @@ public class ECChargeBehavior : ECBehavior
 
     public void SetData(Vector3 vDest, float time, OnBehaviorFinsh onFinish)
     {
+        m_onFinish = onFinish;
         // A zero or negative time would divide by zero below, so the call is ignored and the old
         // target stays.
         if (time <= 0.0f)

@@ -253,6 +253,7 @@ internal class GUIObjEventHandler : MonoBehaviour
 	{
 		IntPtr L = wLua.L.L;
 
+		bool isNewList = getCallbackList(eventName) == null;
         List<int> callbackList = requireCallbackList(eventName);
 		if (callbackList == null)
 		{
@@ -262,10 +263,8 @@ internal class GUIObjEventHandler : MonoBehaviour
 			return;
 		}
 
-		// The list can be empty while the handler is still subscribed, for example after every
-		// entry was cleared and compacted. That would subscribe the handler a second time, so each
-		// event would call its callbacks twice.
-		if (callbackList.Count == 0)
+		// Subscribe only when the list is created: a list emptied by compaction is still subscribed.
+		if (isNewList)
 		{
 			AttachEventHandlers(eventName);
 		}

@@ -66,15 +66,14 @@ namespace LuaInterface
             string productId = null;
             productId = LuaDLL.lua_tostring(L, 1);
             decimal amount = new decimal(0);
-            // A nil amount is sent as 0. Any non-nil value must come back from GetObj as a boxed
-            // decimal, otherwise the unboxing cast throws, so a plain Lua number fails here.
+            // A nil amount is sent as 0; any other value is read as a Lua number.
             if (LuaDLL.lua_isnil(L, 2))
             {
                 amount = new decimal(0);
             }
             else
             {
-                amount = (decimal)Funcs.GetObj(L, 2);
+                amount = (decimal)LuaDLL.lua_tonumber(L, 2);
             }
             string currency = null;
             currency = LuaDLL.lua_tostring(L, 3);
@@ -90,14 +89,14 @@ namespace LuaInterface
             productId = LuaDLL.lua_tostring(L, 1);
             decimal amount = new decimal(0);
             // The amount is read the same way as in Transaction: nil becomes 0, and a non-nil
-            // value must be a boxed decimal.
+            // value is read as a Lua number.
             if (LuaDLL.lua_isnil(L, 2))
             {
                 amount = new decimal(0);
             }
             else
             {
-                amount = (decimal)Funcs.GetObj(L, 2);
+                amount = (decimal)LuaDLL.lua_tonumber(L, 2);
             }
             string currency = null;
             currency = LuaDLL.lua_tostring(L, 3);

@@ -1,0 +1,4 @@
+// Namespace imported by GameLuaInterface.2.cs; nothing in it is needed.
+namespace EatAll
+{
+}
