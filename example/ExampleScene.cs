@@ -14,6 +14,7 @@ public class ExampleScene
 
     public EntryPoint Entry;
     public GameObject Player;
+    public GameObject Npc;
     public GameObject PanelJoystick;
     public GameObject Button;
     public UIInput Input;
@@ -57,18 +58,17 @@ public class ExampleScene
         AutoMove.SetGrid(cells, 1f, -50f, -50f);
 
         scene.Player = Child(world, "player", Vector3.zero);
-        GameObject npc = Child(world, "npc", new Vector3(5f, 0f, 5f));
+        scene.Npc = Child(world, "npc", new Vector3(5f, 0f, 5f));
+        GameObject crate = Child(world, "crate", new Vector3(20f, 0f, 20f));
 
         // The UI lives under the client's own root, so UICamera.mainCamera is GUIRoot's camera.
         GameObject root = GUIRoot.GetUIRootObj();
         scene.PanelJoystick = Child(root, "panel_joystick", Vector3.zero);
-        scene.PanelJoystick.AddComponent<BoxCollider>().size = new Vector3(400f, 400f, 0f);
         UIJoystick joystick = scene.PanelJoystick.AddComponent<UIJoystick>();
         joystick.handle = Child(scene.PanelJoystick, "handle", Vector3.zero).transform;
         joystick.dir = Child(scene.PanelJoystick, "dir", Vector3.zero).transform;
 
         scene.Button = Child(root, "button", new Vector3(300f, -200f, 0f));
-        scene.Button.AddComponent<BoxCollider>().size = new Vector3(100f, 40f, 0f);
         UISlider slider = Child(root, "slider", Vector3.zero).AddComponent<UISlider>();
         scene.Input = Child(root, "input", Vector3.zero).AddComponent<UIInput>();
         scene.Toggle = Child(root, "toggle", Vector3.zero).AddComponent<UIToggle>();
@@ -85,12 +85,12 @@ public class ExampleScene
         scene.PlayTween = Child(root, "playtween", Vector3.zero).AddComponent<UIPlayTween>();
         scene.PlayTween.tweenTarget = tween;
 
-        // A clipped scroll panel 100 high holding five wrapped items; the last one watches its
-        // own visibility.
+        // A clipped scroll panel 60 high holding five wrapped items; item2, out of view until the
+        // panel springs, watches its own visibility.
         scene.Scroll = Child(root, "scroll", Vector3.zero);
         UIPanel panel = scene.Scroll.AddComponent<UIPanel>();
         panel.clipping = UIDrawCall.Clipping.SoftClip;
-        panel.baseClipRegion = new Vector4(0f, 0f, 200f, 100f);
+        panel.baseClipRegion = new Vector4(0f, 0f, 40f, 60f);
         GameObject wrapObj = Child(scene.Scroll, "wrap", Vector3.zero);
         foreach (string name in new string[] { "item3", "item1", "item4", "item0", "item2" })
         {
@@ -98,7 +98,7 @@ public class ExampleScene
         }
         UIWrapContent wrap = wrapObj.AddComponent<UIWrapContent>();
         wrap.itemSize = 50;
-        UIWrapAdjust wrapAdjust = wrapObj.transform.Find("item4").gameObject.AddComponent<UIWrapAdjust>();
+        UIWrapAdjust wrapAdjust = wrapObj.transform.Find("item2").gameObject.AddComponent<UIWrapAdjust>();
         wrapAdjust.panel = panel;
 
         UISnapshotPoint snapshot = Child(root, "snapshot", Vector3.zero).AddComponent<UISnapshotPoint>();
@@ -111,7 +111,10 @@ public class ExampleScene
         scene.Entry = Child(world, "EntryPoint", Vector3.zero).AddComponent<EntryPoint>();
         IntPtr L = wLua.L.L;
         SetGlobal(L, "player", scene.Player, "GameObject");
-        SetGlobal(L, "npc", npc, "GameObject");
+        // A second handle of the player, to tell handles from objects.
+        SetGlobal(L, "hero", scene.Player, "GameObject");
+        SetGlobal(L, "npc", scene.Npc, "GameObject");
+        SetGlobal(L, "crate", crate, "GameObject");
         SetGlobal(L, "panel_joystick", scene.PanelJoystick, "GameObject");
         SetGlobal(L, "joystick", joystick, "UISkillJoystick");
         SetGlobal(L, "button", scene.Button, "GameObject");
@@ -157,7 +160,7 @@ public class ExampleScene
                 Progress.value = 0.5f;
                 Popup.value = "high";
                 PlayTween.Play(true);
-                SpringPanel.Begin(Scroll, new Vector3(0f, 120f, 0f), 8f);
+                SpringPanel.Begin(Scroll, new Vector3(0f, 80f, 0f), 8f);
                 break;
             case 40:
                 // Pressed 40 right and 30 up of the screen's centre, then dragged further.
@@ -168,6 +171,9 @@ public class ExampleScene
                 break;
             case 70:
                 Touch(PanelJoystick, new Vector2(80f, 60f), "OnPress", false);
+                break;
+            case 80:
+                Touch(Button, Vector2.zero, "OnClick", null);
                 break;
         }
         Engine.Step(FrameTime);

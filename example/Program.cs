@@ -9,7 +9,7 @@ public static class Program
     public static int Main(string[] args)
     {
         string assets = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "assets");
-        int frames = args.Length > 1 ? int.Parse(args[1]) : 300;
+        int frames = args.Length > 1 ? int.Parse(args[1]) : 480;
 
         // The game-server stand-in, on this machine only.
         GameServerStandIn server = new GameServerStandIn();
@@ -19,6 +19,10 @@ public static class Program
         for (int i = 0; i < frames; ++i)
         {
             scene.Step();
+            if (scene.Frame % 30 == 0)
+            {
+                Console.WriteLine("[host] frame {0}: player at {1}, npc at {2}", scene.Frame, scene.Player.transform.position, scene.Npc.transform.position);
+            }
         }
         scene.Destroy();
 

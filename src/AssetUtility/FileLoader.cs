@@ -72,7 +72,7 @@ namespace AssetUtility
             }
         }
 
-        // The name is tried as given, else the first file (ordinal order) matching name.*.
+        // The name is tried as given, else the first file (ordinal order) named name.<extension>.
         internal static string FindFile(string name)
         {
             string path = Path.Combine(EntryPointParam.AssetsPath, name);
@@ -82,17 +82,21 @@ namespace AssetUtility
             }
 
             string dir = Path.GetDirectoryName(path);
+            string stem = Path.GetFileName(path);
             if (!Directory.Exists(dir))
             {
                 return null;
             }
-            string[] files = Directory.GetFiles(dir, Path.GetFileName(path) + ".*");
-            if (files.Length == 0)
-            {
-                return null;
-            }
+            string[] files = Directory.GetFiles(dir, stem + ".*");
             Array.Sort(files, StringComparer.Ordinal);
-            return files[0];
+            foreach (string file in files)
+            {
+                if (Path.GetFileNameWithoutExtension(file) == stem)
+                {
+                    return file;
+                }
+            }
+            return null;
         }
 
         // The file's bytes, or null when it is missing or cannot be read.

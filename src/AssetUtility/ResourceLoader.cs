@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using UnityEngine;
 
 namespace AssetUtility
@@ -100,7 +99,7 @@ namespace AssetUtility
             case ".prefab":
                 return new GameObject(name);
             default:
-                TextAsset text = new TextAsset(Encoding.UTF8.GetString(bytes));
+                TextAsset text = new TextAsset(bytes);
                 text.name = name;
                 return text;
             }

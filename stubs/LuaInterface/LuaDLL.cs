@@ -148,7 +148,8 @@ return {
         public static void lua_newtable(IntPtr L) { lua_createtable(L, 0, 0); }
         public static void lua_getglobal(IntPtr L, string name) { lua_getfield(L, LuaIndexes.LUA_GLOBALSINDEX, name); }
         public static void lua_setglobal(IntPtr L, string name) { lua_setfield(L, LuaIndexes.LUA_GLOBALSINDEX, name); }
-        public static bool lua_isnil(IntPtr L, int idx) { return lua_type(L, idx) == LuaTypes.LUA_TNIL; }
+        // An absent argument reads as nil too, as the bindings' optional arguments expect.
+        public static bool lua_isnil(IntPtr L, int idx) { return lua_type(L, idx) <= LuaTypes.LUA_TNIL; }
         public static bool lua_istable(IntPtr L, int idx) { return lua_type(L, idx) == LuaTypes.LUA_TTABLE; }
         public static bool lua_isfunction(IntPtr L, int idx) { return lua_type(L, idx) == LuaTypes.LUA_TFUNCTION; }
         public static bool lua_isboolean(IntPtr L, int idx) { return lua_type(L, idx) == LuaTypes.LUA_TBOOLEAN; }

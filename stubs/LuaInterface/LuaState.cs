@@ -37,6 +37,12 @@ function createcstable(methods, meta, class)
         set(obj, v)
     end
     class.__index = methods
+end
+-- print goes to the host's console, in order with the C# side's output.
+function print(...)
+    local parts = {}
+    for i = 1, select('#', ...) do parts[i] = tostring((select(i, ...))) end
+    __print(table.concat(parts, '\t'))
 end";
 
         public IntPtr L;
@@ -45,7 +51,15 @@ end";
         {
             L = LuaDLL.luaL_newstate();
             LuaDLL.luaL_openlibs(L);
+            LuaDLL.lua_pushstdcallcfunction(L, new LuaCSFunction(Print));
+            LuaDLL.lua_setglobal(L, "__print");
             DoString(Prelude);
+        }
+
+        static int Print(IntPtr L)
+        {
+            Console.WriteLine(LuaDLL.lua_tostring(L, 1));
+            return 0;
         }
 
         public void Close()
