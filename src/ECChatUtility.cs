@@ -17,9 +17,11 @@ public static class ECChatUtility
     static readonly Regex s_link = new Regex(@"\{([^{}:]+):([^{}:]+):([^{}]*)\}");
     static readonly Regex s_placeholder = new Regex(@"\{#(\d+)\}");
 
-    // Registry references of the two Lua arrays given to SetMsgTable.
+    // Registry references of the two Lua arrays given to SetMsgTable, and the Lua state they
+    // belong to: a new state (the client restarted Lua) has no message table.
     static int s_keyRef = LUAREF.LUA_NOREF;
     static int s_valRef = LUAREF.LUA_NOREF;
+    static LuaState s_refState;
 
     public static string PreProcessChatInput(string text)
     {
@@ -127,13 +129,14 @@ public static class ECChatUtility
     /// </summary>
     public static void SetMsgTable(int keyRef, int valRef)
     {
-        if (wLua.L != null && s_keyRef != LUAREF.LUA_NOREF)
+        if (wLua.L != null && wLua.L == s_refState && s_keyRef != LUAREF.LUA_NOREF)
         {
             LuaDLL.luaL_unref(wLua.L.L, LuaIndexes.LUA_REGISTRYINDEX, s_keyRef);
             LuaDLL.luaL_unref(wLua.L.L, LuaIndexes.LUA_REGISTRYINDEX, s_valRef);
         }
         s_keyRef = keyRef;
         s_valRef = valRef;
+        s_refState = wLua.L;
     }
 
     /// <summary>
@@ -142,7 +145,7 @@ public static class ECChatUtility
     static Dictionary<string, string> ReadMsgTable()
     {
         Dictionary<string, string> msgs = new Dictionary<string, string>();
-        if (wLua.L == null || s_keyRef == LUAREF.LUA_NOREF)
+        if (wLua.L == null || wLua.L != s_refState || s_keyRef == LUAREF.LUA_NOREF)
         {
             return msgs;
         }

@@ -185,8 +185,16 @@ namespace UnityEngine
         public static void CaptureScreenshot(string filename)
         {
             string path = Path.IsPathRooted(filename) ? filename : Path.Combine(persistentDataPath, filename);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, BlankPng(Screen.width, Screen.height));
+            // Like the engine, a capture that cannot be written is logged, not thrown.
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, BlankPng(Screen.width, Screen.height));
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         private static byte[] BlankPng(int width, int height)

@@ -1,0 +1,80 @@
+using UnityEngine.Cloud.Analytics;
+using Xunit;
+
+public class ServiceTests
+{
+    [Fact]
+    public void VoiceRoomsAnswerAndFireHandlersFromUpdate()
+    {
+        using (Client client = new Client(@"
+            GVoice.SetJoinRoomHandler(function(c, r, id) joined = c .. ' ' .. r; jid = id end)
+            GVoice.SetQuitRoomHandler(function(c, r, id) quit = c .. ' ' .. r; qid = id end)
+            micOut = GVoice.OpenMic()
+            set = GVoice.SetOpenId('team1', 'key', 'open-id')
+            join = GVoice.JoinTeamRoom('team1')
+            early = joined
+            GVoice.Update()
+            micIn = GVoice.OpenMic()
+            left = GVoice.QuitRoom()
+            GVoice.Update()"))
+        {
+            client.Run(1);
+            Assert.Equal("2 0 0 nil", client.Eval("micOut .. ' ' .. set .. ' ' .. join .. ' ' .. tostring(early)"));
+            // Lua's (room, key, open id) reach the SDK as (key, open id) with each byte XOR 3.
+            Assert.Equal("hfz lsfm.jg", GVoice.Key + " " + GVoice.OpenId);
+            Assert.Equal("0 team1", client.Eval("joined"));
+            Assert.Equal("number", client.Eval("type(jid)"));
+            Assert.Equal("0 0", client.Eval("micIn .. ' ' .. left"));
+            Assert.Equal("0 team1", client.Eval("quit"));
+            Assert.Equal("true", client.Eval("qid == jid"));
+        }
+    }
+
+    [Fact]
+    public void LocalNotificationsAreKeptAndCleared()
+    {
+        using (Client client = new Client(@"
+            added = XGPush.LocalNotification('{""title"":""Daily""}')"))
+        {
+            client.Run(1);
+            Assert.Equal("0", client.Eval("added"));
+            Assert.Equal("{\"title\":\"Daily\"}", XGPush.Notifications[XGPush.Notifications.Count - 1]);
+            Assert.Equal("0", client.Eval("XGPush.ClearLocalNotification()"));
+            Assert.Empty(XGPush.Notifications);
+        }
+    }
+
+    [Fact]
+    public void AnalyticsAnswersOkAndNotForNil()
+    {
+        using (Client client = new Client(@"
+            local A = UnityAnalytics
+            ok = table.concat({ A.SetUserId('u1'), A.SetUserGender(1), A.SetUserBirthYear(1990),
+                A.Transaction('p', 9.99, 'USD') }, ' ')
+            nilId = A.SetUserId(nil)"))
+        {
+            client.Run(1);
+            Assert.Equal("0 0 0 0", client.Eval("ok"));
+            Assert.Equal("6", client.Eval("nilId"));
+            Assert.Equal(9.99m, UnityAnalytics.transactions[UnityAnalytics.transactions.Count - 1].amount);
+        }
+    }
+
+    // The signed form carries receipt and signature, nil is an amount of 0, and what the service
+    // can't take (a negative amount, an unknown gender, a year that is not a number) is InvalidData.
+    [Fact]
+    public void AnalyticsSignedTransactionAndInvalidData()
+    {
+        using (Client client = new Client(@"
+            local A = UnityAnalytics
+            signed = A.TransactionBySignature('gem', nil, 'EUR', 'receipt', 'sig')
+            bad = table.concat({ A.Transaction('p', -1, 'USD'), A.SetUserGender(7), A.SetUserBirthYear('x') }, ' ')"))
+        {
+            client.Run(1);
+            Assert.Equal("0", client.Eval("signed"));
+            AnalyticsTransaction t = UnityAnalytics.transactions[UnityAnalytics.transactions.Count - 1];
+            Assert.Equal("gem 0 EUR receipt sig", string.Join(" ", t.productId, t.amount, t.currency, t.receiptPurchaseData, t.signature));
+            Assert.Equal("6 6 6", client.Eval("bad"));
+        }
+    }
+}
