@@ -174,7 +174,12 @@ public class ECTimerList
     {
         IntPtr L = wLua.L.L;
         LuaDLL.lua_rawgeti(L, LuaIndexes.LUA_REGISTRYINDEX, luaRef);
-        wLua.L.Call(0);
+        // A failing function is logged; throwing would cost every later timer its turn.
+        if (!wLua.L.PCall(0, 0))
+        {
+            UnityEngine.Debug.LogError(LuaDLL.lua_tostring(L, -1));
+            LuaDLL.lua_pop(L, 1);
+        }
     }
 
     static void Release(Timer t)

@@ -270,8 +270,8 @@ internal class GUIObjEventHandler : MonoBehaviour
 		}
 
 		int callbackRef = LuaDLL.luaL_ref(L, (int)LuaIndexes.LUA_REGISTRYINDEX);
-		// luaL_ref returns LUA_NOREF for a nil value, and that is not kept.
-		if (callbackRef != LUAREF.LUA_NOREF)
+		// luaL_ref returns LUA_REFNIL for a nil value, and that is not kept.
+		if (callbackRef != LUAREF.LUA_REFNIL)
 		{
 			callbackList.Add(callbackRef);
 		}
