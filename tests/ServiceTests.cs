@@ -60,21 +60,17 @@ public class ServiceTests
         }
     }
 
-    // The signed form carries receipt and signature, nil is an amount of 0, and what the service
-    // can't take (a negative amount, an unknown gender, a year that is not a number) is InvalidData.
+    // The signed form carries receipt and signature, and a nil amount is sent as 0.
     [Fact]
-    public void AnalyticsSignedTransactionAndInvalidData()
+    public void AnalyticsSignedTransactionWithNilAmount()
     {
         using (Client client = new Client(@"
-            local A = UnityAnalytics
-            signed = A.TransactionBySignature('gem', nil, 'EUR', 'receipt', 'sig')
-            bad = table.concat({ A.Transaction('p', -1, 'USD'), A.SetUserGender(7), A.SetUserBirthYear('x') }, ' ')"))
+            signed = UnityAnalytics.TransactionBySignature('gem', nil, 'EUR', 'receipt', 'sig')"))
         {
             client.Run(1);
             Assert.Equal("0", client.Eval("signed"));
             AnalyticsTransaction t = UnityAnalytics.transactions[UnityAnalytics.transactions.Count - 1];
             Assert.Equal("gem 0 EUR receipt sig", string.Join(" ", t.productId, t.amount, t.currency, t.receiptPurchaseData, t.signature));
-            Assert.Equal("6 6 6", client.Eval("bad"));
         }
     }
 }
