@@ -21,11 +21,6 @@ public class GameServerStandIn
 
     public int Port { get; private set; }
 
-    public int FrameCount
-    {
-        get { lock (frames) { return frames.Count; } }
-    }
-
     // A copy of the frames received so far, in arrival order.
     public List<Frame> Frames
     {

@@ -34,12 +34,6 @@ public class UIPopupList : UIWidgetContainer
         }
     }
 
-    public string selection
-    {
-        get { return value; }
-        set { this.value = value; }
-    }
-
     // Index of the selected item in items, -1 when none.
     public int selectIndex
     {

@@ -24,13 +24,6 @@ public abstract class UITweener : MonoBehaviour
     float mFactor;
     float mDirection = 1f;
 
-    // 0 at the start, 1 at the end.
-    public float tweenFactor
-    {
-        get { return mFactor; }
-        set { mFactor = Mathf.Clamp01(value); }
-    }
-
     // Advances by Time.deltaTime / duration; past the end it samples the end, disables itself and runs onFinished.
     void Update()
     {
@@ -78,11 +71,6 @@ public abstract class UITweener : MonoBehaviour
         mDirection = forward ? 1f : -1f;
         enabled = true;
         Update();
-    }
-
-    public void PlayForward()
-    {
-        Play(true);
     }
 
     protected abstract void OnUpdate(float factor, bool isFinished);

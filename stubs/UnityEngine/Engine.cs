@@ -1,31 +1,20 @@
 // Stand-in for the game engine's player loop (UnityEngine): Time and the frame step the host calls.
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace UnityEngine
 {
     public static class Time
     {
-        private static readonly Stopwatch s_Clock = Stopwatch.StartNew();
-
         public static float time { get; private set; }
 
         public static float deltaTime { get; private set; }
 
-        public static float unscaledDeltaTime { get; private set; }
-
         public static int frameCount { get; private set; }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)s_Clock.Elapsed.TotalSeconds; }
-        }
 
         internal static void Advance(float dt)
         {
             time += dt;
             deltaTime = dt;
-            unscaledDeltaTime = dt;
             frameCount++;
         }
     }

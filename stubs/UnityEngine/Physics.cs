@@ -155,11 +155,6 @@ namespace UnityEngine
             return layerName == null ? -1 : Array.IndexOf(s_Names, layerName);
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < 32 && s_Names[layer] != null ? s_Names[layer] : string.Empty;
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
