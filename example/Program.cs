@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 /// <summary>
-/// Starts the client on the example scene: dotnet run --project example [assetsFolder] [frames]
+/// Starts the client on the example scene: dotnet run --project example [-- assetsFolder [frames]]
 /// </summary>
 public static class Program
 {
