@@ -15,18 +15,6 @@ namespace AssetUtility
         static Thread m_thread;
         static ThreadPriority m_priority = ThreadPriority.Normal;
 
-        // The priority of the worker thread, or the one it will start with.
-        public static ThreadPriority Priority
-        {
-            get
-            {
-                lock (m_lock)
-                {
-                    return m_priority;
-                }
-            }
-        }
-
         public static void SetThreadPriority(ThreadPriority priority)
         {
             lock (m_lock)
