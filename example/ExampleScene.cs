@@ -145,10 +145,15 @@ public class ExampleScene
         ++Frame;
         switch (Frame)
         {
+            case 25:
+                // Held over the button long enough for its tooltip.
+                Touch(Button, Vector2.zero, "OnTooltip", true);
+                break;
             case 30:
                 Touch(Button, Vector2.zero, "OnClick", null);
                 break;
             case 31:
+                Touch(Button, Vector2.zero, "OnTooltip", false);
                 Touch(Button, Vector2.zero, "OnPress", true);
                 Touch(Button, Vector2.zero, "OnDrag", new Vector2(3f, 4f));
                 Touch(Button, Vector2.zero, "OnPress", false);

@@ -29,11 +29,11 @@ public class ECChargeBehavior : ECBehavior
     public void SetData(Vector3 vDest, float time, OnBehaviorFinsh onFinish)
     {
         m_onFinish = onFinish;
-        // A zero or negative time would divide by zero below, so the call is ignored and the old
-        // target stays.
+        // A zero or negative time would divide by zero below, so the object ends where it stands.
         if (time <= 0.0f)
         {
             Debug.LogWarning("Move time can not be 0 !!!!");
+            _Destination = m_ECObj.transform.position;
             return;
         }
         // Probes from 50 units above the target so the ground under it is found even when the

@@ -22,11 +22,16 @@ public class ECObjectComponent : MonoBehaviour
     readonly List<Region> m_regions = new List<Region>();
 
     /// <summary>
-    /// objRef is the registry reference of the Lua object that receives the region calls; the two
-    /// flags belong to the Lua signature and nothing here reads them.
+    /// objRef is the registry reference of the Lua object that receives the region calls, replacing
+    /// and releasing the one held before; the two flags belong to the Lua signature and nothing
+    /// here reads them.
     /// </summary>
     public void InitObjRef(int objRef, bool firstFlag, bool secondFlag)
     {
+        if (wLua.L != null)
+        {
+            LuaDLL.luaL_unref(wLua.L.L, LuaIndexes.LUA_REGISTRYINDEX, m_objRef);
+        }
         m_objRef = objRef;
     }
 
@@ -84,7 +89,8 @@ public class ECObjectComponent : MonoBehaviour
         v.y = 0f;
         ECChargeBehavior bev = ECChargeBehavior.Create();
         bev.ECObj = this;
-        bev.SetData(vDest, v.magnitude / speed, onFinish);
+        // A speed of 0 or less gives no time.
+        bev.SetData(vDest, speed > 0f ? v.magnitude / speed : 0f, onFinish);
         Run(bev);
     }
 

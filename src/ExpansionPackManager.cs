@@ -464,9 +464,13 @@ public class ExpansionPackManager
             if (p.Value.state == ExpansionPackRecordState.Installed)
                 toClearId.Add(p.Key);
         }
-        // Removed packs read as None again, so StartDownload accepts them.
+        // Removed packs read as None again and are queued again, so StartDownload accepts them.
         foreach (var s in toClearId) {
             m_packRecordMap.Remove(s);
+            ExpansionPackInfo info;
+            if (FindPackInfo(s, out info)) {
+                m_downloadManager.AddTask(info.md5, info.url);
+            }
         }
 
         if (!SaveRecord()) {

@@ -211,6 +211,9 @@ internal class GUIObjEventHandler : MonoBehaviour
             case "onKey":
                 Listener.onKey += onKeyHandler;
                 break;
+            case "onTooltip":
+                Listener.onTooltip += onTooltipHandler;
+                break;
             case "onLongPress":
                 Listener.onLongPress += onLongPressHandler;
                 break;
@@ -280,7 +283,8 @@ internal class GUIObjEventHandler : MonoBehaviour
 	public bool HasEvent(string eventName)
 	{
 		List<int> callbackList = getCallbackList(eventName);
-		if (callbackList != null && callbackList.Count > 0)
+		// Entries cleared by RemoveHandler stay until the next dispatch and do not count.
+		if (callbackList != null && callbackList.Exists(delegate(int v) { return v != LUAREF.LUA_NOREF; }))
 		{
 			return true;
 		}
@@ -290,8 +294,8 @@ internal class GUIObjEventHandler : MonoBehaviour
 
 	/// <summary>
 	/// Expects the function to remove on top of the stack and compares it by raw identity with each
-	/// stored reference. A match is only marked LUA_NOREF: its registry ref is not released, and
-	/// the list is compacted on the next dispatch. The function argument is popped whether or not a
+	/// stored reference. A match has its registry ref released and is marked LUA_NOREF, and the
+	/// list is compacted on the next dispatch. The function argument is popped whether or not a
 	/// match is found.
 	/// </summary>
 	public bool RemoveHandler(string eventName)
@@ -315,6 +319,7 @@ internal class GUIObjEventHandler : MonoBehaviour
 				// loop breaks with both still pushed, which the settop below discards.
 				if (LuaDLL.lua_rawequal(L, -1, -2) != 0)
 				{
+					LuaDLL.lua_unref(L, callbackList[i]);
 					callbackList[i] = LUAREF.LUA_NOREF;
 					found = true;
 					break;
@@ -358,6 +363,7 @@ internal class GUIObjEventHandler : MonoBehaviour
             uiEventListener.onDragEnd -= onDragEndHandler;
             uiEventListener.onDrop -= onDropHandler;
             uiEventListener.onKey -= onKeyHandler;
+            uiEventListener.onTooltip -= onTooltipHandler;
             uiEventListener.onLongPress -= onLongPressHandler;
         }
 
@@ -453,7 +459,7 @@ internal class GUIObjEventHandler : MonoBehaviour
 
 	/// <summary>
 	/// Entries cleared during the loop are skipped. Compaction waits until after the loop so the
-	/// indices stay valid while callbacks run.
+	/// indices stay valid while callbacks run; then the paramCount arguments are popped.
 	/// </summary>
 	void CallCallbackList(List<int> callbackList, int paramCount)
 	{
@@ -478,6 +484,9 @@ internal class GUIObjEventHandler : MonoBehaviour
 		{
 			callbackList.RemoveAll(delegate(int v) { return v == LUAREF.LUA_NOREF; });
 		}
+
+		// The event's arguments go once every callback has had them.
+		LuaDLL.lua_pop(L, paramCount);
 	}
 
 	/// <summary>
@@ -700,10 +709,6 @@ internal class GUIObjEventHandler : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// No code in this class subscribes this handler, although "onTooltip" is a valid name for
-    /// adding callbacks.
-    /// </summary>
     void onTooltipHandler(GameObject go, bool state)
     {
         string name = "onTooltip";

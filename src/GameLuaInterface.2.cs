@@ -907,9 +907,12 @@ public partial class GameLuaInterface
             secondFlag = LuaDLL.lua_toboolean(L, 4);
         }
 
-        // AddComponent runs each time without checking for an existing ECObjectComponent, so
-        // calling this twice on the same object gives it two components.
-        ECObjectComponent com = go.AddComponent<ECObjectComponent>();
+        // A second call on the same object keeps its component and hands it the new Lua object.
+        ECObjectComponent com = go.GetComponent<ECObjectComponent>();
+        if (com == null)
+        {
+            com = go.AddComponent<ECObjectComponent>();
+        }
         com.InitObjRef(objRef, firstFlag, secondFlag);
         return 0;
     }

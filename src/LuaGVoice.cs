@@ -14,6 +14,11 @@ public class LuaGVoice {
     /// </summary>
     internal static LuaInterface.LuaL_Reg[] Lua_funcs;
     public static readonly Dictionary<long, System.Object> objs = LuaStatic.objs;
+    // The registry references of the current room handlers' functions and the state that holds them.
+    static int s_joinRoomRef = LUAREF.LUA_NOREF;
+    static int s_quitRoomRef = LUAREF.LUA_NOREF;
+    static LuaState s_joinRoomState;
+    static LuaState s_quitRoomState;
 
     // 组队聊天
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -126,10 +131,14 @@ public class LuaGVoice {
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int SetJoinRoomHandler(IntPtr L)
     {
-        // Pins the function at argument 1 in the registry. Each call takes a new reference, and
-        // the handler keeps its number for as long as it lives.
+        // Pins the function at argument 1 in the registry, and releases the one it replaces.
         LuaDLL.lua_pushvalue(L, 1);
         int callbackRef = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
+        if (s_joinRoomState == wLua.L) {
+            LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, s_joinRoomRef);
+        }
+        s_joinRoomRef = callbackRef;
+        s_joinRoomState = wLua.L;
 
         GVoice.JoinRoomHandler handler = (code, room, id) => {
             // Lua为空就不再回调
@@ -155,6 +164,11 @@ public class LuaGVoice {
         // code, room and id.
         LuaDLL.lua_pushvalue(L, 1);
         int callbackRef = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
+        if (s_quitRoomState == wLua.L) {
+            LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, s_quitRoomRef);
+        }
+        s_quitRoomRef = callbackRef;
+        s_quitRoomState = wLua.L;
 
         GVoice.QuitRoomHandler handler = (code, room, id) => {
             // Lua为空就不再回调

@@ -67,6 +67,48 @@ public class MoveTests
         }
     }
 
+    // Regression: a charge with no time ended at the new behaviour's (0, 0, 0).
+    [Fact]
+    public void AChargeWithNoTimeEndsWhereTheObjectStands()
+    {
+        using (Client c = new Client(Pre + @"
+            ends = ''
+            G.AddChargeBehavior(npc, v3(5, 3, 5), 8, function(s) ends = ends .. s end)"))
+        {
+            c.Run(3);
+            Assert.Equal("0", c.Eval("ends"));
+            Assert.Equal("(5.0, 0.0, 5.0)", c.Scene.Npc.transform.position.ToString());
+            Assert.Contains("Move time can not be 0", c.Output);
+            c.Eval("(G.AddChargeBehavior(npc, v3(-5, 0, 5), 0, function(s) ends = ends .. s end))");
+            c.Run(3);
+            Assert.Equal("00", c.Eval("ends"));
+            Assert.Equal("(5.0, 0.0, 5.0)", c.Scene.Npc.transform.position.ToString());
+        }
+    }
+
+    // Regression: a second call added a second component, and the regions kept calling the first
+    // Lua object.
+    [Fact]
+    public void AddingTheComponentAgainHandsTheRegionsToTheNewLuaObject()
+    {
+        using (Client c = new Client(Pre + @"
+            s = ''
+            a, b = {}, {}
+            function a:OnEnterRegion(i) s = s .. 'a' .. i end
+            function b:OnEnterRegion(i) s = s .. 'b' .. i end
+            weak = setmetatable({[a] = true}, {__mode = 'k'})
+            G.AddECObjectComponent(a, npc)
+            G.AddECObjectComponent(b, npc)
+            a = nil
+            G.AddRegion(npc, 7, -1, -1, 1, 1)
+            G.AddMoveBehavior(npc, v3(0, 0, 0), 10)"))
+        {
+            c.Run(30);
+            Assert.Equal("b7", c.Eval("s"));
+            Assert.Equal("nil", c.Eval("collectgarbage() and next(weak)"));
+        }
+    }
+
     [Fact]
     public void HostMovesFollowTheGroundAndReportWalkAndStopToTheServer()
     {

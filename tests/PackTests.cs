@@ -147,7 +147,7 @@ public class PackTests
     }
 
     [Fact]
-    public void ADownloadedPackInstallsIntoTheAssetsUnlessSepFileIsOn()
+    public void ADownloadedPackInstallsIntoTheAssetsUnlessSepFileIsOnAndDownloadsAgainOnceCleared()
     {
         using (Client client = new Client(""))
         {
@@ -189,6 +189,14 @@ public class PackTests
             Assert.True(manager.ClearInstalledExpansionPack());
             Assert.Equal(ExpansionPackStateType.None, manager.GetPackStateType("good"));
             Assert.Equal(ExpansionPackStateType.None, NewManager().GetPackStateType("good"));
+
+            // Regression: the finished download task of the cleared pack refused to start again.
+            List<string> ends = Ends(manager);
+            Assert.True(manager.StartDownload("good"));
+            RunUntil(client, () => ends.Count > 0);
+            Assert.Equal(new[] { "good True True" }, ends);
+            Assert.Equal(ExpansionPackStateType.Downloaded, manager.GetPackStateType("good"));
+            Assert.Equal(Client.Served["/good.zip"], File.ReadAllBytes(packFile));
         }
     }
 
@@ -211,6 +219,8 @@ public class PackTests
             Assert.False(manager.StartDownload("big"));
 
             Assert.True(manager.ClearInstalledExpansionPack());
+            // A pack installed before this start is queued again once cleared.
+            Assert.Equal(DownloadTaskStatus.Null, Status(manager, "good"));
             Assert.Equal("<expansion_pack_record>\n<item id=\"big\"\nstate=\"0\"/>\n</expansion_pack_record>\n", File.ReadAllText(Record));
 
             foreach (string bad in new[] { "<expansion_pack_record><item id=\"big\"", "<expansion_pack_record><item id=\"good\" state=\"1\"/><item id=\"big\"/></expansion_pack_record>" })

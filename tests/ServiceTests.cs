@@ -30,6 +30,30 @@ public class ServiceTests
         }
     }
 
+    // Regression: every replaced room handler's function stayed in the registry.
+    [Fact]
+    public void AReplacedRoomHandlerIsCollectedAndTheNewOneJoins()
+    {
+        using (Client client = new Client(@"
+            weak = setmetatable({}, {__mode = 'k'})
+            local f1 = function() joins = 'f1' end
+            weak[f1] = true
+            GVoice.SetJoinRoomHandler(f1)
+            GVoice.SetJoinRoomHandler(function() joins = (joins or '') .. 'f2' end)
+            f1 = nil
+            GVoice.SetOpenId('team1', 'key', 'open-id')
+            GVoice.JoinTeamRoom('team1')
+            GVoice.Update()
+            GVoice.SetQuitRoomHandler(print)
+            GVoice.QuitRoom()
+            GVoice.Update()"))
+        {
+            client.Run(1);
+            Assert.Equal("nil", client.Eval("collectgarbage() and next(weak)"));
+            Assert.Equal("f2", client.Eval("joins"));
+        }
+    }
+
     [Fact]
     public void LocalNotificationsAreKeptAndCleared()
     {

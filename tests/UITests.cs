@@ -90,6 +90,43 @@ public class UITests
         }
     }
 
+    // Regressions: tooltips were never delivered, each event left its arguments on the Lua stack,
+    // and a removed function stayed referenced and counted by HasEvent.
+    [Fact]
+    public void TooltipsArriveArgumentsLeaveTheStackAndARemovedFunctionIsReleased()
+    {
+        using (Client client = new Client(Lua + @"
+            tips, hovers = '', 0
+            H.AddHandler(button, 'onTooltip', function(go, shown) tips = tips .. tostring(G.Equals(go, button)) .. tostring(shown) .. ';' end)
+            H.AddHandler(button, 'onClick', function() end)
+            H.AddHandler(button, 'onPress', function() end)
+            weak = setmetatable({}, {__mode = 'k'})
+            function f() hovers = hovers + 1 end
+            weak[f] = true
+            H.AddHandler(button, 'onHover', f)"))
+        {
+            client.Run(1);
+            IntPtr L = wLua.L.L;
+            int top = LuaDLL.lua_gettop(L);
+            client.Run(40);
+            for (int i = 0; i < 5; ++i)
+            {
+                UICamera.Notify(client.Scene.Button, "OnClick", null);
+                UICamera.Notify(client.Scene.Button, "OnPress", true);
+            }
+            Assert.Equal(top, LuaDLL.lua_gettop(L));
+            Assert.Equal("truetrue;truefalse;", client.Eval("tips"));
+
+            Assert.Equal("true", client.Eval("H.RemoveHandler(button, 'onHover', f)"));
+            Assert.Equal("false", client.Eval("H.HasEvent(button, 'onHover')"));
+            wLua.L.DoString("f = nil");
+            Assert.Equal("nil", client.Eval("collectgarbage() and next(weak)"));
+            client.Eval("(H.AddHandler(button, 'onHover', function() hovers = hovers + 1 end))");
+            UICamera.Notify(client.Scene.Button, "OnHover", true);
+            Assert.Equal("1", client.Eval("hovers"));
+        }
+    }
+
     [Fact]
     public void FailingOrSelfRemovingFunctionsLeaveTheOthersRunning()
     {

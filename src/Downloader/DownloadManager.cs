@@ -52,8 +52,12 @@ namespace Downloader
         public void AddTask(string md5, string url)
         {
             lock (m_lock) {
-                // An existing task with this md5 is kept as it is.
-                if (m_tasks.ContainsKey(md5)) {
+                // An existing task with this md5 is kept, a finished one made ready to start again.
+                Task existing;
+                if (m_tasks.TryGetValue(md5, out existing)) {
+                    if (existing.info.status == DownloadTaskStatus.Finished) {
+                        existing.info.status = DownloadTaskStatus.Null;
+                    }
                     return;
                 }
                 Task task = new Task();

@@ -25,6 +25,7 @@ public class UIEventListener : MonoBehaviour
     public VoidDelegate onDragEnd;
     public ObjectDelegate onDrop;
     public KeyCodeDelegate onKey;
+    public BoolDelegate onTooltip;
     public BoolDelegate onLongPress;
 
     void OnSubmit()
@@ -90,6 +91,11 @@ public class UIEventListener : MonoBehaviour
     void OnKey(KeyCode key)
     {
         if (onKey != null) onKey(gameObject, key);
+    }
+
+    void OnTooltip(bool show)
+    {
+        if (onTooltip != null) onTooltip(gameObject, show);
     }
 
     void OnLongPress(bool state)
