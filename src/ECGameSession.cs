@@ -41,12 +41,8 @@ public class ECGameSession
         }
         Octets payload = new Octets();
         cmd.Marshal(payload);
-        uint type = cmd.Type;
-        uint len = (uint)payload.Size;
         Octets frame = new Octets();
-        frame.Append(new byte[] { (byte)(type >> 24), (byte)(type >> 16), (byte)(type >> 8), (byte)type });
-        frame.Append(new byte[] { (byte)(len >> 24), (byte)(len >> 16), (byte)(len >> 8), (byte)len });
-        frame.Append(payload.ToArray());
+        frame.Marshal((int)cmd.Type).Marshal(payload.Size).Append(payload.ToArray());
         byte[] data = frame.ToArray();
         m_stream.Write(data, 0, data.Length);
     }

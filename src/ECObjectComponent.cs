@@ -56,11 +56,7 @@ public class ECObjectComponent : MonoBehaviour
         }
         m_timers.Clear();
         m_regions.Clear();
-        if (wLua.L != null)
-        {
-            LuaDLL.luaL_unref(wLua.L.L, LuaIndexes.LUA_REGISTRYINDEX, m_objRef);
-        }
-        m_objRef = LUAREF.LUA_NOREF;
+        InitObjRef(LUAREF.LUA_NOREF, false, false);
     }
 
 #region behavior
