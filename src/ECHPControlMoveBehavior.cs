@@ -209,8 +209,8 @@ public class ECHPControlMoveBehavior : ECBehavior
 		{
 			flags |= GP_MOVE_FLAG.GP_MOVE_WALK;
 		}
-		// Direction is taken from movement since SetData, falling back to facing when there has
-		// been no movement.
+		// Direction is taken from movement since the last send, falling back to facing when there
+		// has been no movement.
 		Vector3 vDir = m_Trans.position - m_vLastNotifyPos;
 		if (vDir == Vector3.zero)
 		{
@@ -255,6 +255,7 @@ public class ECHPControlMoveBehavior : ECBehavior
             cmd.face_dir = 0;
             svrsession.SendGameData(cmd);
         }
+        m_vLastNotifyPos = m_Trans.position;
 		
 		if (!bStop)
 		{

@@ -196,8 +196,8 @@ public class ExpansionPackManager
     // 把 m_packRecordMap 写入到 GetRecordFilePath() 指向的文件中，保存到磁盘方便之后使用
     private bool SaveRecord()
     {
-        // The XML is built under the lock and written outside it: one item element per record,
-        // under expansion_pack_record.
+        // The XML is built and written under the lock, so an older snapshot never overwrites a
+        // newer one: one item element per record, under expansion_pack_record.
         SecurityElement root = new SecurityElement("expansion_pack_record");
         lock (m_lock) {
             foreach (var pair in m_packRecordMap) {
@@ -208,14 +208,14 @@ public class ExpansionPackManager
                 ele.AddAttribute("id", id);
                 ele.AddAttribute("state", ((int)rec.state).ToString());
             }
-        }
 
-        try {
-            CreateDirectoryForFile(GetRecordFilePath());
-            File.WriteAllText(GetRecordFilePath(), root.ToString());
-        } catch (IOException e) {
-            Debug.LogException(e);
-            return false;
+            try {
+                CreateDirectoryForFile(GetRecordFilePath());
+                File.WriteAllText(GetRecordFilePath(), root.ToString());
+            } catch (IOException e) {
+                Debug.LogException(e);
+                return false;
+            }
         }
         return true;
     }
@@ -459,17 +459,20 @@ public class ExpansionPackManager
     public bool ClearInstalledExpansionPack()
     {
         // Ids are collected first because removing from a Dictionary while enumerating it throws.
+        // The lock keeps a download ending on its thread out of the map meanwhile.
         List<string> toClearId = new List<string>();
-        foreach (var p in m_packRecordMap) {
-            if (p.Value.state == ExpansionPackRecordState.Installed)
-                toClearId.Add(p.Key);
-        }
-        // Removed packs read as None again and are queued again, so StartDownload accepts them.
-        foreach (var s in toClearId) {
-            m_packRecordMap.Remove(s);
-            ExpansionPackInfo info;
-            if (FindPackInfo(s, out info)) {
-                m_downloadManager.AddTask(info.md5, info.url);
+        lock (m_lock) {
+            foreach (var p in m_packRecordMap) {
+                if (p.Value.state == ExpansionPackRecordState.Installed)
+                    toClearId.Add(p.Key);
+            }
+            // Removed packs read as None again and are queued again, so StartDownload accepts them.
+            foreach (var s in toClearId) {
+                m_packRecordMap.Remove(s);
+                ExpansionPackInfo info;
+                if (FindPackInfo(s, out info)) {
+                    m_downloadManager.AddTask(info.md5, info.url);
+                }
             }
         }
 

@@ -347,13 +347,14 @@ internal class GUIObjEventHandler : MonoBehaviour
 			RemoveAllHandlers(wLua.L.L);
 		}
 
-        // onPressUp is not unsubscribed in this list.
         if(uiEventListener)
         {
             uiEventListener.onClick -= onClickHandler;
+            uiEventListener.onSubmit -= onSubmitHandler;
             uiEventListener.onDoubleClick -= onDoubleClickHandler;
             uiEventListener.onHover -= onHoverHandler;
             uiEventListener.onPress -= onPressHandler;
+            uiEventListener.onPressUp -= onPressUpHandler;
             uiEventListener.onSelect -= onSelectHandler;
             uiEventListener.onScroll -= onScrollHandler;
             uiEventListener.onDragStart -= onDragStartHandler;

@@ -775,7 +775,7 @@ public partial class GameLuaInterface
         // Argument 1 is read as the file name passed to the capture; the callback reference
         // travels with the request and comes back in SnapFullScreenCallback.
         com.SnapFullScreen(LuaDLL.lua_tostring(L, 1), callbackRef, SnapFullScreenCallback);
-        return 1;
+        return 0;
     }
 
     static void SnapFullScreenCallback(int callbackRef, bool bResult, string fileName)
@@ -880,7 +880,7 @@ public partial class GameLuaInterface
     {
         // Argument 1 is the Lua-side object, pinned in the registry so the component can reach it
         // later; the reference is taken before the game object is checked, so a failed lookup
-        // below leaves it allocated.
+        // below releases it.
         LuaDLL.lua_pushvalue(L, 1);
         int objRef = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
 
@@ -893,6 +893,7 @@ public partial class GameLuaInterface
         }
         else
         {
+            LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, objRef);
             LuaStatic.traceback(L, "Lua traceback:");
             LuaDLL.lua_error(L);
             return 1;

@@ -128,8 +128,8 @@ public class LuaChatItemUtility
         LuaDLL.lua_pushvalue(L, 2);
         int valRef = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
 
-        // Both tables stay pinned in the registry. ECChatUtility receives only the two reference
-        // numbers.
+        // Both tables stay pinned in the registry until the next call replaces them. ECChatUtility
+        // receives only the two reference numbers.
         ECChatUtility.SetMsgTable(keyRef, valRef);
 
         return 0;

@@ -169,7 +169,10 @@ public class MoveTests
             c.Run(60);
             Assert.True(player.position.x > 9.79f && player.position.x < 10f);
             Assert.Equal(0f, player.position.z, 3);
+            // Turned to +z: a send reports the travel since the one before, so the last is along +z.
             cam.forward = Vector3.forward;
+            c.Run(30);
+            Assert.True(player.position.z > 4f);
             int second = Stamp();
             Assert.Equal("1", c.Eval("G.AddHPControlMoveBehavior(player, 6, v3(0, 1, 0), false, false, f('c2')) or fin.c1"));
             // The wall's face is at z = 14.5; the move stops within 1.5 of it.
@@ -187,6 +190,7 @@ public class MoveTests
             List<float[]> sent = Sent(since, l => l.Count > 0 && l.Last()[5] >= after);
             Assert.True(sent.Count(s => s[5] < second) >= 2);
             Assert.True(sent.Where(s => s[5] < second).All(s => s[0] == 2 && s[4] == 1));
+            Assert.Equal(0, sent.Last(s => s[0] == 2)[7]);
             Assert.True(sent.Where(s => s[5] >= second && s[5] <= sync).All(s => s[0] == 1 && s[4] == 1));
             Assert.DoesNotContain(sent, s => s[5] > sync && s[5] < after);
         }

@@ -84,15 +84,17 @@ public class ServiceTests
         }
     }
 
-    // The signed form carries receipt and signature, and a nil amount is sent as 0.
+    // The signed form carries receipt and signature; a plain number is the amount, nil is sent as 0.
     [Fact]
-    public void AnalyticsSignedTransactionWithNilAmount()
+    public void AnalyticsSignedTransactionWithANumberAndANilAmount()
     {
         using (Client client = new Client(@"
+            priced = UnityAnalytics.TransactionBySignature('gem', 4.5, 'EUR', 'receipt', 'sig')
             signed = UnityAnalytics.TransactionBySignature('gem', nil, 'EUR', 'receipt', 'sig')"))
         {
             client.Run(1);
-            Assert.Equal("0", client.Eval("signed"));
+            Assert.Equal("0 0", client.Eval("priced .. ' ' .. signed"));
+            Assert.Equal(4.5m, UnityAnalytics.transactions[UnityAnalytics.transactions.Count - 2].amount);
             AnalyticsTransaction t = UnityAnalytics.transactions[UnityAnalytics.transactions.Count - 1];
             Assert.Equal("gem 0 EUR receipt sig", string.Join(" ", t.productId, t.amount, t.currency, t.receiptPurchaseData, t.signature));
         }

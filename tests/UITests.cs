@@ -68,16 +68,19 @@ public class UITests
         }
     }
 
-    // Regression: a list emptied by compaction was subscribed a second time when a function was
-    // added to it again, so each click ran the function twice.
+    // Regressions: a list emptied by compaction was subscribed a second time when a function was
+    // added to it again, so each click ran the function twice; press-up and submit stayed
+    // subscribed after the handlers were removed with the object.
     [Fact]
-    public void FunctionAddedAgainAfterRemovalRunsOncePerClick()
+    public void FunctionAddedAgainAfterRemovalRunsOncePerClickAndNoneOutlivesTheObject()
     {
         using (Client client = new Client(Lua + @"
             n = 0
             function f() n = n + 1 end
             H.AddHandler(button, 'onClick', f)
-            H.RemoveHandler(button, 'onClick', f)"))
+            H.RemoveHandler(button, 'onClick', f)
+            H.AddHandler(button, 'onPressUp', print)
+            H.AddHandler(button, 'onSubmit', print)"))
         {
             client.Run(30);
             Assert.Equal("0", client.Eval("n"));
@@ -87,6 +90,10 @@ public class UITests
             Assert.Equal("1", client.Eval("n"));
             UICamera.Notify(client.Scene.Button, "OnClick", null);
             Assert.Equal("2", client.Eval("n"));
+            UIEventListener listener = UIEventListener.Get(client.Scene.Button);
+            UnityEngine.Object.Destroy(client.Scene.Button);
+            client.Run(1);
+            Assert.True(listener.onClick == null && listener.onPressUp == null && listener.onSubmit == null);
         }
     }
 
