@@ -1,4 +1,4 @@
-// Namespace imported by GameLuaInterface.2.cs; nothing in it is needed.
+// Namespace imported by GameLuaInterface.ObjectComponent.cs; nothing in it is needed.
 namespace EatAll
 {
 }
