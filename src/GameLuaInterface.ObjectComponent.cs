@@ -51,14 +51,14 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
+        Object objectRet;
         // GetObj resolves the userdata to the managed object; the cast assumes it is a GameObject
         // and throws for any other type.
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -124,12 +124,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -173,12 +173,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -221,12 +221,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -292,12 +292,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -364,12 +364,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -434,12 +434,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -489,12 +489,12 @@ public partial class GameLuaInterface
             return 1;
         }
 
-        System.IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -513,8 +513,7 @@ public partial class GameLuaInterface
 
         // The integer is cast straight to BehaviorType with no range check, so Lua must pass a
         // value that matches the enum.
-        int index = LuaDLL.lua_tointeger(L, 2);
-        com.RemoveBehavior((BehaviorType)index);
+        com.RemoveBehavior((BehaviorType)LuaDLL.lua_tointeger(L, 2));
 
         return 0;
     }
@@ -527,10 +526,10 @@ public partial class GameLuaInterface
         //从第一个参数获取对象
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -543,8 +542,7 @@ public partial class GameLuaInterface
         if (null == com)
         {
             // The message puts no space between the object name and the text that follows.
-            string str = go.name + "has no ECObjectComponent";
-            LuaStatic.traceback(L, str);
+            LuaStatic.traceback(L, go.name + "has no ECObjectComponent");
             LuaDLL.lua_error(L);
             return 1;
         }
@@ -633,10 +631,10 @@ public partial class GameLuaInterface
         //从第一个参数获取对象
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -674,10 +672,10 @@ public partial class GameLuaInterface
         //从第一个参数获取对象
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -720,10 +718,10 @@ public partial class GameLuaInterface
     {
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -805,10 +803,10 @@ public partial class GameLuaInterface
     {
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -848,10 +846,10 @@ public partial class GameLuaInterface
 
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {
@@ -886,10 +884,10 @@ public partial class GameLuaInterface
 
         IntPtr objPtr = LuaDLL.lua_touserdata(L, 2);
         GameObject go = null;
-        Object scrPtr;
-        if (LuaStatic.GetObj(objPtr, out scrPtr))
+        Object objectRet;
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
-            go = (GameObject)scrPtr;
+            go = (GameObject)objectRet;
         }
         else
         {

@@ -91,9 +91,7 @@ public partial class GameLuaInterface {
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int SetDefaultSyncIO(IntPtr L)
     {
-        bool bSync = LuaDLL.lua_toboolean(L, 1);
-
-        m_bDefaultSyncIO = bSync;
+        m_bDefaultSyncIO = LuaDLL.lua_toboolean(L, 1);
 
         return 0;
     }
@@ -102,9 +100,7 @@ public partial class GameLuaInterface {
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int SetDefaultCreateImmidiate(IntPtr L)
     {
-        bool bSync = LuaDLL.lua_toboolean(L, 1);
-
-        m_bDefaultCreateImmediate = bSync;
+        m_bDefaultCreateImmediate = LuaDLL.lua_toboolean(L, 1);
 
         return 0;
     }
@@ -125,9 +121,7 @@ public partial class GameLuaInterface {
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int SetCreateImmidiateThreshold(IntPtr L)
     {
-        int num = LuaDLL.lua_tointeger(L, 1);
-
-        ResourceLoader.CreateImmidiateThreshold = num;
+        ResourceLoader.CreateImmidiateThreshold = LuaDLL.lua_tointeger(L, 1);
 
         return 0;
     }
@@ -307,7 +301,7 @@ public partial class GameLuaInterface {
                     // halved and added to 0.5. With m_resDelay = 2.0 the callback fires between
                     // 1.0 and 2.0 seconds later. A new Random per call means calls made within the
                     // same clock tick may share a seed and so the same factor.
-                    EntryPoint.Instance.StartCoroutine(DelayCallOnLoadFinish(m_resDelay * ((float)((double)0.5 + new System.Random().NextDouble() / 2)), callback, asset));
+                    EntryPoint.Instance.StartCoroutine(DelayCallOnLoadFinish(m_resDelay * (float)(0.5 + new System.Random().NextDouble() / 2), callback, asset));
                 }
                 else
                 {
@@ -510,13 +504,13 @@ public partial class GameLuaInterface {
             return 1;
         }
 
-        IntPtr go = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject gameObject = null;
         object objectRet = null;
 
         // A userdata not registered in the object table raises a Lua error with a traceback
         // instead of returning.
-        if (LuaStatic.GetObj(go, out objectRet))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
             // The cast throws if the registered object is not a GameObject, for example a loaded
             // texture.
@@ -593,11 +587,11 @@ public partial class GameLuaInterface {
             return 1;
         }
 
-        IntPtr go = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject gameObject = null;
         object objectRet = null;
 
-        if (LuaStatic.GetObj(go, out objectRet))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
             gameObject = (GameObject)objectRet;
         }
@@ -678,11 +672,11 @@ public partial class GameLuaInterface {
             return 1;
         }
 
-        IntPtr go = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject gameObject = null;
         object objectRet = null;
 
-        if (LuaStatic.GetObj(go, out objectRet))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
             gameObject = (GameObject)objectRet;
         }
@@ -759,11 +753,11 @@ public partial class GameLuaInterface {
             return 1;
         }
 
-        IntPtr go = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject gameObject = null;
         object objectRet = null;
 
-        if (LuaStatic.GetObj(go, out objectRet))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
             gameObject = (GameObject)objectRet;
         }
@@ -839,11 +833,11 @@ public partial class GameLuaInterface {
             return 1;
         }
 
-        IntPtr go = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject gameObject = null;
         object objectRet = null;
 
-        if (LuaStatic.GetObj(go, out objectRet))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
             gameObject = (GameObject)objectRet;
         }
@@ -948,11 +942,11 @@ public partial class GameLuaInterface {
             return 1;
         }
 
-        IntPtr go = LuaDLL.lua_touserdata(L, 1);
+        IntPtr objPtr = LuaDLL.lua_touserdata(L, 1);
         GameObject gameObject = null;
         object objectRet = null;
 
-        if (LuaStatic.GetObj(go, out objectRet))
+        if (LuaStatic.GetObj(objPtr, out objectRet))
         {
             gameObject = (GameObject)objectRet;
         }
