@@ -272,7 +272,7 @@ internal class GUIObjEventHandler : MonoBehaviour
 			AttachEventHandlers(eventName);
 		}
 
-		int callbackRef = LuaDLL.luaL_ref(L, (int)LuaIndexes.LUA_REGISTRYINDEX);
+		int callbackRef = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
 		// luaL_ref returns LUA_REFNIL for a nil value, and that is not kept.
 		if (callbackRef != LUAREF.LUA_REFNIL)
 		{
@@ -310,10 +310,7 @@ internal class GUIObjEventHandler : MonoBehaviour
 		{
 			for (int i = 0; i < callbackList.Count; ++i)
 			{
-				LuaDLL.lua_rawgeti(L, (int)LuaIndexes.LUA_REGISTRYINDEX, callbackList[i]);
-
-				bool isFunc = LuaDLL.lua_isfunction(L, -1);
-				bool isFuncRef = LuaDLL.lua_isfunction(L, -2);
+				LuaDLL.lua_rawgeti(L, LuaIndexes.LUA_REGISTRYINDEX, callbackList[i]);
 
 				// -1 is the stored callback just fetched and -2 is the argument. On a match the
 				// loop breaks with both still pushed, which the settop below discards.
@@ -425,8 +422,6 @@ internal class GUIObjEventHandler : MonoBehaviour
 	/// </summary>
 	List<int> requireCallbackList(string eventName)
 	{
-		IntPtr L = wLua.L.L;
-
 		int eventIndex;
 		if (s_eventNameToIndexMap.TryGetValue(eventName, out eventIndex))
 		{
@@ -503,7 +498,7 @@ internal class GUIObjEventHandler : MonoBehaviour
 
 		LuaDLL.lua_checkstack(L, paramCount + 2);
 
-		LuaDLL.lua_rawgeti(L, (int)LuaIndexes.LUA_REGISTRYINDEX, callbackRef);	// retrieve self
+		LuaDLL.lua_rawgeti(L, LuaIndexes.LUA_REGISTRYINDEX, callbackRef);	// retrieve self
 		// The duplicate sits under the copied params. pcall consumes the callback and the params,
 		// and the settop below removes the leftover duplicate along with the original params.
 		LuaDLL.lua_pushvalue(L, -1);											// self
@@ -705,7 +700,7 @@ internal class GUIObjEventHandler : MonoBehaviour
         {
             IntPtr L = wLua.L.L;
             LuaStatic.addGameObject2Lua(L, go, "GameObject");
-            LuaDLL.lua_pushinteger(L, (int)(key));
+            LuaDLL.lua_pushinteger(L, (int)key);
             CallCallbackList(name, 2);
         }
     }
