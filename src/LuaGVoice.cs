@@ -205,8 +205,8 @@ public class LuaGVoice {
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int SetForeignNodeAddress(IntPtr L)
     {
-        string foreignNode = LuaDLL.lua_tostring(L, 1);
-        int ret = GVoice.SetForeignNodeAddress(foreignNode);
+        string address = LuaDLL.lua_tostring(L, 1);
+        int ret = GVoice.SetForeignNodeAddress(address);
         LuaDLL.lua_pushinteger(L, ret);
         return 1;
     }

@@ -49,11 +49,8 @@ namespace LuaInterface
                 return 1;
             }
 
-                UnityEngine.Vector3 v;
-                v = default(UnityEngine.Vector3);
-                // The default assignment above is overwritten here; whatever ReadVector3FromLua
-                // returns for a bad argument becomes the value.
-                v = LuaStatic.ReadVector3FromLua(L, 2);
+            // Whatever ReadVector3FromLua returns for a bad argument becomes the value.
+            UnityEngine.Vector3 v = LuaStatic.ReadVector3FromLua(L, 2);
             obj.JoyStickValue = v;
             return 0;
         }
@@ -210,11 +207,10 @@ namespace LuaInterface
                 return 1;
             }
 
-                System.Boolean arg0 = false;
-                // lua_toboolean treats only nil and false as false, so an omitted argument
-                // switches to false and 0 counts as true.
-                arg0 = LuaDLL.lua_toboolean(L, 2);
-            obj.SwitchJoyStickMode(arg0);
+            // lua_toboolean treats only nil and false as false, so an omitted argument
+            // switches to false and 0 counts as true.
+            bool fixedJoyStick = LuaDLL.lua_toboolean(L, 2);
+            obj.SwitchJoyStickMode(fixedJoyStick);
             return 0;
         }
         [MonoPInvokeCallback(typeof(LuaCSFunction))]

@@ -124,9 +124,8 @@ namespace LuaInterface
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            // lua_tointeger truncates the fraction, so 45.9 is stored as 45; non-numbers give 0,
-            // and the result is cast down to int.
-            obj.fieldOfView = (int)LuaDLL.lua_tointeger(L, 2);
+            // lua_tointeger truncates the fraction, so 45.9 is stored as 45; non-numbers give 0.
+            obj.fieldOfView = LuaDLL.lua_tointeger(L, 2);
             return 0;
         }
         [MonoPInvokeCallback(typeof(LuaCSFunction))]

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 namespace LuaInterface
 {
-    using System;
     /// <summary>
     /// Lua binding for UIWidgetContainer. Register must run before SetMtLink, because SetMtLink
     /// reads the mtUIWidgetContainer global that Register creates.
@@ -21,12 +20,12 @@ namespace LuaInterface
         {
             IntPtr ptr = LuaDLL.lua_touserdata(L, 1);
             UIWidgetContainer container = null;
-            object obj2 = null;
+            object o = null;
             // When no map entry exists for the userdata address, the object counts as nil, so a
             // released or unknown handle reads as true.
-            if (objs.TryGetValue(ptr.ToInt64(), out obj2))
+            if (objs.TryGetValue(ptr.ToInt64(), out o))
             {
-                container = (UIWidgetContainer)obj2;
+                container = (UIWidgetContainer)o;
                 // The comparison uses the UnityEngine.Object equality, so a destroyed component
                 // also reports nil even though an entry remains.
                 LuaDLL.lua_pushboolean(L, container == null);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 namespace LuaInterface
 {
-    using System;
     /// <summary>
     /// Lua binding for UIWrapAdjust. It follows the same Register, then SetMtLink, order as the
     /// other bindings.
@@ -15,16 +14,16 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int get_panel(IntPtr L)
         {
-            UIWrapAdjust user = Funcs.GetObj(L, 1) as UIWrapAdjust;
+            UIWrapAdjust obj = Funcs.GetObj(L, 1) as UIWrapAdjust;
             // A missing object or a destroyed component raises a Lua error with a traceback.
             // lua_error does not return normally, so the return after it is never reached.
-            if (!(user != null))
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            if (user.panel == null)
+            if (obj.panel == null)
             {
                 // A null panel is still handed to addGameObject2Lua with an empty type name, so
                 // Lua always receives one result.
@@ -32,7 +31,7 @@ namespace LuaInterface
             }
             else
             {
-                LuaStatic.addGameObject2Lua(L, user.panel, "UIPanel");
+                LuaStatic.addGameObject2Lua(L, obj.panel, "UIPanel");
             }
             return 1;
         }
@@ -40,8 +39,8 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int set_panel(IntPtr L)
         {
-            UIWrapAdjust user = Funcs.GetObj(L, 1) as UIWrapAdjust;
-            if (!(user != null))
+            UIWrapAdjust obj = Funcs.GetObj(L, 1) as UIWrapAdjust;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -58,29 +57,29 @@ namespace LuaInterface
             {
                 panel = (UIPanel)Funcs.GetObj(L, 2);
             }
-            user.panel = panel;
+            obj.panel = panel;
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int get_simpleControl(IntPtr L)
         {
-            UIWrapAdjust user = Funcs.GetObj(L, 1) as UIWrapAdjust;
-            if (!(user != null))
+            UIWrapAdjust obj = Funcs.GetObj(L, 1) as UIWrapAdjust;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            LuaDLL.lua_pushboolean(L, user.simpleControl);
+            LuaDLL.lua_pushboolean(L, obj.simpleControl);
             return 1;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int set_simpleControl(IntPtr L)
         {
-            UIWrapAdjust user = Funcs.GetObj(L, 1) as UIWrapAdjust;
-            if (!(user != null))
+            UIWrapAdjust obj = Funcs.GetObj(L, 1) as UIWrapAdjust;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -88,7 +87,7 @@ namespace LuaInterface
             }
             // lua_toboolean follows Lua truthiness, so only nil and false give false, while 0
             // gives true.
-            user.simpleControl = LuaDLL.lua_toboolean(L, 2);
+            obj.simpleControl = LuaDLL.lua_toboolean(L, 2);
             return 0;
         }
 
@@ -104,12 +103,8 @@ namespace LuaInterface
             {
                 panel = (UIPanel)Funcs.GetObj(L, 1);
             }
-            Vector3 position = new Vector3();
-            Vector3 vector2 = new Vector3();
-            vector2 = LuaStatic.ReadVector3FromLua(L, 2);
-            position = vector2;
-            bool flag = UIWrapAdjust.IsPosInView(panel, position);
-            LuaDLL.lua_pushboolean(L, flag);
+            Vector3 position = LuaStatic.ReadVector3FromLua(L, 2);
+            LuaDLL.lua_pushboolean(L, UIWrapAdjust.IsPosInView(panel, position));
             return 1;
         }
 
@@ -125,17 +120,16 @@ namespace LuaInterface
             {
                 panel = (UIPanel)Funcs.GetObj(L, 1);
             }
-            GameObject obj2 = null;
+            GameObject go = null;
             if (LuaDLL.lua_isnil(L, 2))
             {
-                obj2 = null;
+                go = null;
             }
             else
             {
-                obj2 = (GameObject)Funcs.GetObj(L, 2);
+                go = (GameObject)Funcs.GetObj(L, 2);
             }
-            bool flag = UIWrapAdjust.IsInView(panel, obj2);
-            LuaDLL.lua_pushboolean(L, flag);
+            LuaDLL.lua_pushboolean(L, UIWrapAdjust.IsInView(panel, go));
             return 1;
         }
 
@@ -143,12 +137,12 @@ namespace LuaInterface
         public static int get_isnil(IntPtr L)
         {
             IntPtr ptr = LuaDLL.lua_touserdata(L, 1);
-            UIWrapAdjust user = null;
-            object obj2 = null;
-            if (objs.TryGetValue(ptr.ToInt64(), out obj2))
+            UIWrapAdjust obj = null;
+            object o = null;
+            if (objs.TryGetValue(ptr.ToInt64(), out o))
             {
-                user = (UIWrapAdjust)obj2;
-                LuaDLL.lua_pushboolean(L, user == null);
+                obj = (UIWrapAdjust)o;
+                LuaDLL.lua_pushboolean(L, obj == null);
             }
             else
             {
@@ -211,8 +205,8 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SetCBWhenVisible(IntPtr L)
         {
-            UIWrapAdjust user = Funcs.GetObj(L, 1) as UIWrapAdjust;
-            if (!(user != null))
+            UIWrapAdjust obj = Funcs.GetObj(L, 1) as UIWrapAdjust;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -223,8 +217,8 @@ namespace LuaInterface
             // call creates a new ref each time.
             LuaDLL.lua_pushvalue(L, 2);
             // If argument 2 is nil, luaL_ref returns LUA_REFNIL rather than a fresh ref.
-            int item = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
-            user.SetCBWhenVisible(item);
+            int luaRef = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
+            obj.SetCBWhenVisible(luaRef);
             return 0;
         }
     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 namespace LuaInterface
 {
-    using System;
     /// <summary>
     /// Lua binding for UIWrapContent, whose methods are exposed as get_/set_ pairs plus plain
     /// calls.
@@ -15,22 +14,22 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int get_itemSize(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            LuaDLL.lua_pushinteger(L, user.itemSize);
+            LuaDLL.lua_pushinteger(L, obj.itemSize);
             return 1;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int set_itemSize(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -38,29 +37,29 @@ namespace LuaInterface
             }
             // lua_tointeger yields 0 for a non-number, so a bad value sets itemSize to 0 rather
             // than raising an error.
-            user.itemSize = LuaDLL.lua_tointeger(L, 2);
+            obj.itemSize = LuaDLL.lua_tointeger(L, 2);
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int get_cullContent(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            LuaDLL.lua_pushboolean(L, user.cullContent);
+            LuaDLL.lua_pushboolean(L, obj.cullContent);
             return 1;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int set_cullContent(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -68,50 +67,50 @@ namespace LuaInterface
             }
             // Lua truthiness applies here, so 0 and empty strings enable culling. Only nil and
             // false disable it.
-            user.cullContent = LuaDLL.lua_toboolean(L, 2);
+            obj.cullContent = LuaDLL.lua_toboolean(L, 2);
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SortBasedOnScrollMovement(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
             // The call takes no arguments. Any extra Lua arguments are ignored.
-            user.SortBasedOnScrollMovement();
+            obj.SortBasedOnScrollMovement();
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SortAlphabetically(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            user.SortAlphabetically();
+            obj.SortAlphabetically();
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int WrapContent(IntPtr L)
         {
-            UIWrapContent user = Funcs.GetObj(L, 1) as UIWrapContent;
-            if (!(user != null))
+            UIWrapContent obj = Funcs.GetObj(L, 1) as UIWrapContent;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
-            user.WrapContent();
+            obj.WrapContent();
             return 0;
         }
 
@@ -120,12 +119,12 @@ namespace LuaInterface
         {
             IntPtr ptr = LuaDLL.lua_touserdata(L, 1);
             UIWrapContent content = null;
-            object obj2 = null;
+            object o = null;
             // An address missing from the shared map means the object was never bound or has been
             // released, and both cases report true.
-            if (objs.TryGetValue(ptr.ToInt64(), out obj2))
+            if (objs.TryGetValue(ptr.ToInt64(), out o))
             {
-                content = (UIWrapContent)obj2;
+                content = (UIWrapContent)o;
                 LuaDLL.lua_pushboolean(L, content == null);
             }
             else

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 namespace LuaInterface
 {
-    using System;
     /// <summary>
     /// Lua binding for the static UnityAnalytics API. All calls are static, so argument 1 is the
     /// first real parameter rather than self.
@@ -15,22 +14,19 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SetLogLevel(IntPtr L)
         {
-            UnityEngine.Cloud.Analytics.LogLevel enabled = 0;
             // The Lua integer is cast straight to the enum without a range check, so unknown
             // values pass through as they are.
-            enabled = (UnityEngine.Cloud.Analytics.LogLevel)LuaDLL.lua_tointeger(L, 1);
-            bool debugBuild = false;
-            debugBuild = LuaDLL.lua_toboolean(L, 2);
-            UnityEngine.Cloud.Analytics.UnityAnalytics.SetLogLevel(enabled, debugBuild);
+            UnityEngine.Cloud.Analytics.LogLevel level = (UnityEngine.Cloud.Analytics.LogLevel)LuaDLL.lua_tointeger(L, 1);
+            bool debugBuild = LuaDLL.lua_toboolean(L, 2);
+            UnityEngine.Cloud.Analytics.UnityAnalytics.SetLogLevel(level, debugBuild);
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SetUserId(IntPtr L)
         {
-            string uniqueID = null;
             // A nil or non-string argument gives null here.
-            uniqueID = LuaDLL.lua_tostring(L, 1);
+            string uniqueID = LuaDLL.lua_tostring(L, 1);
             UnityEngine.Cloud.Analytics.AnalyticsResult result = UnityEngine.Cloud.Analytics.UnityAnalytics.SetUserId(uniqueID);
             // The AnalyticsResult enum is returned to Lua as its integer value, so scripts compare
             // numbers, not names.
@@ -41,9 +37,8 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SetUserGender(IntPtr L)
         {
-            UnityEngine.Cloud.Analytics.Gender gender = 0;
             // The enum cast is unchecked, so any integer reaches SetUserGender.
-            gender = (UnityEngine.Cloud.Analytics.Gender)LuaDLL.lua_tointeger(L, 1);
+            UnityEngine.Cloud.Analytics.Gender gender = (UnityEngine.Cloud.Analytics.Gender)LuaDLL.lua_tointeger(L, 1);
             UnityEngine.Cloud.Analytics.AnalyticsResult result = UnityEngine.Cloud.Analytics.UnityAnalytics.SetUserGender(gender);
             LuaDLL.lua_pushinteger(L, (int)result);
             return 1;
@@ -52,9 +47,8 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int SetUserBirthYear(IntPtr L)
         {
-            int userBirthYear = 0;
             // A non-number reads as 0 and is passed on as the birth year.
-            userBirthYear = LuaDLL.lua_tointeger(L, 1);
+            int userBirthYear = LuaDLL.lua_tointeger(L, 1);
             UnityEngine.Cloud.Analytics.AnalyticsResult result = UnityEngine.Cloud.Analytics.UnityAnalytics.SetUserBirthYear(userBirthYear);
             LuaDLL.lua_pushinteger(L, (int)result);
             return 1;
@@ -63,8 +57,7 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int Transaction(IntPtr L)
         {
-            string productId = null;
-            productId = LuaDLL.lua_tostring(L, 1);
+            string productId = LuaDLL.lua_tostring(L, 1);
             decimal amount = new decimal(0);
             // A nil amount is sent as 0; any other value is read as a Lua number.
             if (LuaDLL.lua_isnil(L, 2))
@@ -75,8 +68,7 @@ namespace LuaInterface
             {
                 amount = (decimal)LuaDLL.lua_tonumber(L, 2);
             }
-            string currency = null;
-            currency = LuaDLL.lua_tostring(L, 3);
+            string currency = LuaDLL.lua_tostring(L, 3);
             UnityEngine.Cloud.Analytics.AnalyticsResult result = UnityEngine.Cloud.Analytics.UnityAnalytics.Transaction(productId, amount, currency);
             LuaDLL.lua_pushinteger(L, (int)result);
             return 1;
@@ -85,8 +77,7 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int TransactionBySignature(IntPtr L)
         {
-            string productId = null;
-            productId = LuaDLL.lua_tostring(L, 1);
+            string productId = LuaDLL.lua_tostring(L, 1);
             decimal amount = new decimal(0);
             // The amount is read the same way as in Transaction: nil becomes 0, and a non-nil
             // value is read as a Lua number.
@@ -98,12 +89,9 @@ namespace LuaInterface
             {
                 amount = (decimal)LuaDLL.lua_tonumber(L, 2);
             }
-            string currency = null;
-            currency = LuaDLL.lua_tostring(L, 3);
-            string receiptPurchaseData = null;
-            receiptPurchaseData = LuaDLL.lua_tostring(L, 4);
-            string signature = null;
-            signature = LuaDLL.lua_tostring(L, 5);
+            string currency = LuaDLL.lua_tostring(L, 3);
+            string receiptPurchaseData = LuaDLL.lua_tostring(L, 4);
+            string signature = LuaDLL.lua_tostring(L, 5);
             // This calls the five-argument overload. Arguments 4 and 5 become null if they are
             // absent.
             UnityEngine.Cloud.Analytics.AnalyticsResult result = UnityEngine.Cloud.Analytics.UnityAnalytics.Transaction(productId, amount, currency, receiptPurchaseData, signature);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 namespace LuaInterface
 {
-    using System;
     /// <summary>
     /// Lua binding for WDE.WDrama, which is linked to the MonoBehaviour methods through
     /// mtpMonoBehaviour.
@@ -15,8 +14,8 @@ namespace LuaInterface
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int get_identity(IntPtr L)
         {
-            WDE.WDrama user = Funcs.GetObj(L, 1) as WDE.WDrama;
-            if (!(user != null))
+            WDE.WDrama obj = Funcs.GetObj(L, 1) as WDE.WDrama;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -24,30 +23,30 @@ namespace LuaInterface
             }
             // A null identity pushes as whatever lua_pushstring produces for null, and no default
             // string is substituted.
-            LuaDLL.lua_pushstring(L, user.identity);
+            LuaDLL.lua_pushstring(L, obj.identity);
             return 1;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int set_identity(IntPtr L)
         {
-            WDE.WDrama user = Funcs.GetObj(L, 1) as WDE.WDrama;
-            if (!(user != null))
+            WDE.WDrama obj = Funcs.GetObj(L, 1) as WDE.WDrama;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
                 return 1;
             }
             // A nil or non-string argument stores null in identity.
-            user.identity = LuaDLL.lua_tostring(L, 2);
+            obj.identity = LuaDLL.lua_tostring(L, 2);
             return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]
         public static int ReleaseResource(IntPtr L)
         {
-            WDE.WDrama user = Funcs.GetObj(L, 1) as WDE.WDrama;
-            if (!(user != null))
+            WDE.WDrama obj = Funcs.GetObj(L, 1) as WDE.WDrama;
+            if (obj == null)
             {
                 LuaStatic.traceback(L, "nullobj call");
                 LuaDLL.lua_error(L);
@@ -55,7 +54,7 @@ namespace LuaInterface
             }
             // Releasing resources does not unbind the Lua handle. The object stays in the map
             // until unbind or GC removes it.
-            user.ReleaseResource();
+            obj.ReleaseResource();
             return 0;
         }
 
@@ -64,11 +63,11 @@ namespace LuaInterface
         {
             IntPtr ptr = LuaDLL.lua_touserdata(L, 1);
             WDE.WDrama drama = null;
-            object obj2 = null;
+            object o = null;
             // An unknown address or a destroyed component both report true.
-            if (objs.TryGetValue(ptr.ToInt64(), out obj2))
+            if (objs.TryGetValue(ptr.ToInt64(), out o))
             {
-                drama = (WDE.WDrama)obj2;
+                drama = (WDE.WDrama)o;
                 LuaDLL.lua_pushboolean(L, drama == null);
             }
             else
