@@ -45,7 +45,7 @@ public class ECHPArcMoveBehavior : ECBehavior
         Vector3 p = m_Trans.position;
         // The cross product's y sign gives the turn direction: positive turns one way around vO,
         // negative the other.
-        Vector3 cro = Vector3.Cross(p - m_vO, vDest - m_vO);
+        Vector3 cross = Vector3.Cross(p - m_vO, vDest - m_vO);
         p.y = 0f;
         vO.y = 0f;
         vDest.y = 0f;
@@ -53,7 +53,7 @@ public class ECHPArcMoveBehavior : ECBehavior
         // Arc length over speed: a 90 degree arc of radius 4 at speed 2 gives (pi/2)*4/2, about
         // 3.14 s.
         m_ftime = ang * (p - vO).magnitude / s;
-        m_fAngularVelocity = (cro.y > 0f ? 1 : -1) * s / (p - vO).magnitude;
+        m_fAngularVelocity = (cross.y > 0f ? 1 : -1) * s / (p - vO).magnitude;
         SyncPushMoveToServer(false);
         m_bSync = false;
     }
@@ -73,8 +73,7 @@ public class ECHPArcMoveBehavior : ECBehavior
 		{
 			return false;
 		}
-		bool b = TickInternal(dt);
-		return b;
+		return TickInternal(dt);
 	}
 
     private bool TickInternal(float dt)

@@ -69,8 +69,7 @@ public class ECHPAutoMoveBehavior : ECBehavior
 		{
 			return false;
 		}
-		bool b = TickInternal(dt);
-		return b;
+		return TickInternal(dt);
 	}
 	
 	private bool TickInternal( float dt )

@@ -86,8 +86,7 @@ public class ECHPControlMoveBehavior : ECBehavior
 		{
 			return false;
 		}
-		bool b = TickInternal(dt);
-		return b;
+		return TickInternal(dt);
 	}
 
     public override void OnRemoved(bool replace)

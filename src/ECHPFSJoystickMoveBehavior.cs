@@ -87,8 +87,7 @@ public class ECHPFSJoystickMoveBehavior : ECBehavior
         {
             return false;
         }
-        bool b = TickInternal(dt);
-        return b;
+        return TickInternal(dt);
     }
 
     public override void OnRemoved(bool replace)

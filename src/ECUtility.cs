@@ -10,8 +10,8 @@ public static class ECUtility
     public static float GetSupportPlaneHeight(Vector3 pos, float defaultHeight = 0f)
     {
         RaycastHit hit;
-        // Every layer but "Ignore Raycast" (2), the engine's default raycast mask.
-        if (Physics.Raycast(pos, Vector3.down, out hit, float.PositiveInfinity, ~(1 << 2)))
+        // Every layer but "Ignore Raycast" (2).
+        if (Physics.Raycast(pos, Vector3.down, out hit, float.PositiveInfinity, Physics.DefaultRaycastLayers))
         {
             return hit.point.y;
         }

@@ -162,9 +162,8 @@ public class ExpansionPackManager
 
             try {
                 SecurityElement root = SecurityElement.FromString(File.ReadAllText(GetRecordFilePath()));
-                var item = root;
-                if (item != null && item.Children != null) {
-                    foreach (SecurityElement ele in item.Children) {
+                if (root != null && root.Children != null) {
+                    foreach (SecurityElement ele in root.Children) {
                         // A missing id or state attribute ends in the NullReferenceException
                         // handler below.
                         string id = ele.Attributes["id"].ToString();
@@ -467,10 +466,10 @@ public class ExpansionPackManager
                     toClearId.Add(p.Key);
             }
             // Removed packs read as None again and are queued again, so StartDownload accepts them.
-            foreach (var s in toClearId) {
-                m_packRecordMap.Remove(s);
+            foreach (var packId in toClearId) {
+                m_packRecordMap.Remove(packId);
                 ExpansionPackInfo info;
-                if (FindPackInfo(s, out info)) {
+                if (FindPackInfo(packId, out info)) {
                     m_downloadManager.AddTask(info.md5, info.url);
                 }
             }

@@ -27,7 +27,7 @@ public class GUIRoot
 			uiRoot.scalingStyle = UIRoot.Scaling.FixedSize;
 			// Screens narrower than 1.49:1 get a taller virtual height. For example, 1024x768
 			// (1.33) uses 768, and 1136x640 (1.775) uses 640.
-			if ((double)Screen.width / (double)Screen.height < 1.49)
+			if ((double)Screen.width / Screen.height < 1.49)
 			{
 				uiRoot.manualHeight = 768;
 			}
@@ -38,10 +38,9 @@ public class GUIRoot
 			m_cameraObj = new GameObject("Camera");
 			m_cameraObj.transform.parent = m_uiRootObj.transform;
 			m_camera = m_cameraObj.AddComponent<Camera>();
-			float clearBit = -1.0f;
 			m_camera.gameObject.layer = uiLayer;
 			// Gives the camera depth 0.
-			m_camera.depth = clearBit + 1.0f;
+			m_camera.depth = 0.0f;
 			m_camera.backgroundColor = Color.black;
 
 			// Renders only the UI layer. If no layer named "UI" exists, NameToLayer returns -1 and
@@ -53,8 +52,7 @@ public class GUIRoot
 			m_camera.farClipPlane = 2;
 			m_uiCamera = m_cameraObj.AddComponent<UICamera>();
 
-			GameObject uiPanelObj = m_uiRootObj;
-			UIPanel uiPanel = uiPanelObj.AddComponent<UIPanel>();
+			m_uiRootObj.AddComponent<UIPanel>();
 
 			m_uiRoot = uiRoot;
 		}

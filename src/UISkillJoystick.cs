@@ -129,8 +129,7 @@ public class UISkillJoystick : MonoBehaviour
 
         foreach (var widget in widgetsToFade)
         {
-            Color lastColor = widget.color;
-            Color newColor = lastColor;
+            Color newColor = widget.color;
             newColor.a = fadeAlpha;
 
             TweenColor tween = TweenColor.Begin(widget.gameObject, 0.5f, newColor);
@@ -222,16 +221,15 @@ public class UISkillJoystick : MonoBehaviour
         // Only x and y follow the finger; the handle keeps its own depth.
         handle.position = new Vector3(dragVector.x, dragVector.y, handle.position.z);
 
-        Vector3 suitcase = handle.localPosition;
+        Vector3 handleLocalPos = handle.localPosition;
 
         // Vector3.Angle is unsigned (0 to 180), so it is negated below the x axis to turn dir
         // through the full -180 to 180 range.
         float angle = Vector3.Angle(Vector3.right, handle.localPosition);
-        if (suitcase.y < 0)
+        if (handleLocalPos.y < 0)
             angle = -angle;
 
-        Quaternion rotation = Quaternion.Euler(0, 0, angle);
-        dir.localRotation = rotation;
+        dir.localRotation = Quaternion.Euler(0, 0, angle);
 
         float joyStickOffset = handle.localPosition.magnitude;
 
@@ -244,7 +242,7 @@ public class UISkillJoystick : MonoBehaviour
         // of 25 gives 0.5 and a drag of 75 gives 1.
         movePercent = Mathf.Clamp01(joyStickOffset / radius);   
 
-        Vector3 joyStickOffsetMove = (handle.localPosition) / radius;
+        Vector3 joyStickOffsetMove = handle.localPosition / radius;
 
         // At the exact centre the offset is zero and the value stays zero.
         JoyStickValue = Vector3.Normalize(joyStickOffsetMove);
