@@ -39,7 +39,6 @@ public class GUIRoot
 			m_cameraObj.transform.parent = m_uiRootObj.transform;
 			m_camera = m_cameraObj.AddComponent<Camera>();
 			m_camera.gameObject.layer = uiLayer;
-			// Gives the camera depth 0.
 			m_camera.depth = 0.0f;
 			m_camera.backgroundColor = Color.black;
 
